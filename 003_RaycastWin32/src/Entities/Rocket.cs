@@ -88,6 +88,34 @@ namespace Raycast.Win32.Entities
 				return;
 			}
 
+			// Now recursion
+			bool CheckWalls(Vector2 from, Vector2 to, int depthLeft)
+			{
+				if (depthLeft == 0)
+				{
+					return true;
+				}
+
+				Point fromP = from.ToPoint();
+				Point toP = to.ToPoint();
+				
+				Point delta = toP - fromP;
+
+				// Cells are whole-number tiles from ToPoint; a Manhattan distance of 1 or more
+				// means the segment crosses at least one cell border.
+				if (System.Math.Abs(delta.X) + System.Math.Abs(delta.Y) >= 1)
+				{
+					var middle = (from + to) / 2;
+
+					if (!CheckWalls(from, middle, depthLeft - 1))
+					{
+						return false;
+					}
+				}
+
+				return Pathfinding.CanPassThrough(toP);
+			}
+
 			// Now let's calculate where's the new position
 			Vector2 newPosition = Position + Direction * _speed;
 			
@@ -104,34 +132,6 @@ namespace Raycast.Win32.Entities
 					smoke.Position = Position;
 
 					_scene.AddEntity(smoke);
-				}
-
-				// Now recursion
-				bool CheckWalls(Vector2 from, Vector2 to, int depthLeft)
-				{
-					if (depthLeft == 0)
-					{
-						return true;
-					}
-
-					Point fromP = from.ToPoint();
-					Point toP = to.ToPoint();
-					
-					Point delta = toP - fromP;
-
-					// Cells are whole-number tiles from ToPoint; a Manhattan distance of 1 or more
-					// means the segment crosses at least one cell border.
-					if (System.Math.Abs(delta.X) + System.Math.Abs(delta.Y) >= 1)
-					{
-						var middle = (from + to) / 2;
-
-						if (!CheckWalls(from, middle, depthLeft - 1))
-						{
-							return false;
-						}
-					}
-
-					return Pathfinding.CanPassThrough(toP);
 				}
 			}
 			else
