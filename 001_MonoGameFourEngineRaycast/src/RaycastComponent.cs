@@ -686,7 +686,7 @@ namespace MonoGame.FourEngine.Raycast
             // All floor, wall and sprite draws in one batch use layer depth 0, so what ends up in
             // front depends on the order below. The floor is submitted first, then wall columns
             // and sprites interleaved by distance.
-            Batch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, null);
+            Batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, null);
 
             if (_hasFloor)
             {
