@@ -37,9 +37,9 @@ namespace Raycast.Win32.Entities
 
         public void Recycle()
         {
-            // Random.Next's bound is exclusive, so this picks from 0 up to and including
-            // FrameCount.X.
-            this.Frame = new Point(Random.Next(this.Sprite.FrameCount.X + 1), 0);
+            // Random.Next's bound is exclusive, so this picks one of the sheet's frames, 0 to
+            // FrameCount.X - 1.
+            this.Frame = new Point(Random.Next(this.Sprite.FrameCount.X), 0);
             this._speed = 0.1f;
             this._verticalSpeed = 0.15f;
             this._fade = 1f;
