@@ -16,9 +16,7 @@ namespace Raycast.Tests
     {
         private static Color ViewPixel(int x, int y)
         {
-            var color = new Color[1];
-            TestGame.Scene.GameSurface.Target.GetData(0, new Rectangle(x, y, 1, 1), color, 0, 1);
-            return color[0];
+            return Pixel(x, y, TestGame.Scene.GameSurface);
         }
 
         [Fact]

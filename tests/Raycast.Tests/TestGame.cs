@@ -19,7 +19,7 @@ namespace Raycast.Tests
     /// </summary>
     public static class TestGame
     {
-        public static readonly TimeSpan Tick = TimeSpan.FromSeconds(1d / 30);
+        private static readonly TimeSpan Tick = TimeSpan.FromSeconds(1d / 30);
 
         private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
 
@@ -80,9 +80,9 @@ namespace Raycast.Tests
             return Rendered;
         }
 
-        public static UpdateEventArgs Input(Keys[] keys, Keys[] previousKeys = null, GamePadState gamePad = default, GamePadState previousGamePad = default, MouseState mouse = default)
+        public static UpdateEventArgs Input(Keys[] keys, Keys[] previousKeys = null, GamePadState gamePad = default, GamePadState previousGamePad = default)
         {
-            return new UpdateEventArgs(Tick, new KeyboardState(keys), new KeyboardState(previousKeys ?? new Keys[0]), gamePad, previousGamePad, mouse);
+            return new UpdateEventArgs(Tick, new KeyboardState(keys), new KeyboardState(previousKeys ?? new Keys[0]), gamePad, previousGamePad, default(MouseState));
         }
 
         /// <summary>
@@ -105,10 +105,13 @@ namespace Raycast.Tests
             }
         }
 
-        public static Color Pixel(int x, int y)
+        /// <summary>
+        /// A pixel of what a surface drew last, the window's by default.
+        /// </summary>
+        public static Color Pixel(int x, int y, DrawingSurface surface = null)
         {
             var color = new Color[1];
-            FourEngineGame.Current.Surface.Target.GetData(0, new Rectangle(x, y, 1, 1), color, 0, 1);
+            (surface ?? FourEngineGame.Current.Surface).Target.GetData(0, new Rectangle(x, y, 1, 1), color, 0, 1);
             return color[0];
         }
     }
