@@ -221,6 +221,8 @@ namespace MonoGame.FourEngine.Raycast
                 _floorCanvas = null;
             }
 
+            FloorShadow?.Dispose();
+
             if(Batch != null)
             {
                 Batch.Dispose();
@@ -238,15 +240,15 @@ namespace MonoGame.FourEngine.Raycast
             {
                 OnBeginCast();
                 Raycast();
+
+                // The camera is stored after the cast, so the next cast compares against the state
+                // that was last rendered.
+                _prevCameraDirection = Camera.Direction;
+                _prevCameraPlane = Camera.Plane;
+                _prevCameraPosition = Camera.Position;
             }
 
             _drawn = false;
-
-            // The camera is stored after the cast, so the next cast compares against the state
-            // that was last rendered.
-            _prevCameraDirection = Camera.Direction;
-            _prevCameraPlane = Camera.Plane;
-            _prevCameraPosition = Camera.Position;
         }
 
         /// <summary>Raycast all map</summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using MonoGame.FourEngine;
 using MonoGame.FourEngine.Raycast;
 using MonoGame.FourEngine.Resources;
@@ -43,6 +44,24 @@ namespace Raycast.Tests
                 scene.AddEntity(new Skull { Position = new Vector2(6.5f, 7.5f) });
                 Hold(1);
                 Assert.Equal(new Color(0xe0, 0xd0, 0xb0), ViewPixel(400, 268));
+            });
+        }
+
+        [Fact]
+        public void ACameraMovedByAnUpdateThatCouldNotCastIsCastAfterTheNextDraw()
+        {
+            Run(() =>
+            {
+                var player = Restart().Player;
+                Hold(1);
+
+                // Two updates before a draw, as a slow frame runs them; the camera moves between them.
+                FourEngineGame.Current.Surface.Scene.OnUpdate(Input(new Keys[0]));
+                player.Position = new Vector2(13.5f, 7.5f);
+                Hold(2);
+
+                // 1.5 tiles from the border, its stacked wall layers reach far above the horizon.
+                Assert.NotEqual(Color.Transparent, ViewPixel(400, 60));
             });
         }
 
