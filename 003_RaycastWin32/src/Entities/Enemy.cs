@@ -287,14 +287,14 @@ namespace Raycast.Win32.Entities
                     Enemy.Scene.AddEntity(extraProjectile);
                 }
 
+                _msPassed = msNow;
+
                 // After 1200 ms the enemy asks Decide for its next state; _msPassed is reset only
-                // in OnEnter.
+                // in OnEnter, which runs again when Decide picks Shoot once more.
                 if (msNow >= MsNext)
                 {
                     GoToNextState();
                 }
-
-                _msPassed = msNow;
             }
         }
 

@@ -148,8 +148,9 @@ namespace Raycast.Win32.Entities
         private void Explode()
         {
             // Explosion damage reaches up to 0.8 units, so a wall hit near the player still deals
-            // 8 damage. Explode reads _scene, which OnUpdate has already checked.
-            if (Math.Abs((Position - _scene.Player.Position).Length()) < 0.8f)
+            // 8 damage. Explode reads _scene, which OnUpdate has already checked, and like OnUpdate
+            // passes over a scene with no player.
+            if (_scene.Player != null && Math.Abs((Position - _scene.Player.Position).Length()) < 0.8f)
             {
                 Hurt(_scene.Player);
             }

@@ -39,12 +39,12 @@ namespace Raycast.Win32.Entities
             }
 
             // Any frame other than 5 means a spawn animation is running; it advances one frame per
-            // 128 ms and spawning is blocked until it reaches frame 5 again, e.g. 640 ms after a
-            // spawn.
+            // 128 ms, stopping at 5, and spawning is blocked until it reaches frame 5 again, e.g.
+            // 640 ms after a spawn.
             if (this.Frame.X != 5)
             {
                 this._msPassed += args.DeltaTime.TotalMilliseconds;
-                this.Frame = new Point((int)(this._msPassed / 128), 0);
+                this.Frame = new Point(Math.Min((int)(this._msPassed / 128), 5), 0);
                 return;
             }
 
