@@ -27,7 +27,7 @@ namespace Raycast.Win32.Entities
         private Vector2 _direction;
         private RenderedScene _scene;
 
-        protected override SpriteDefinition SpriteDefinition => new SpriteDefinition {FileName = "BloodSplash.png", Size = Size};
+        protected override SpriteDefinition SpriteDefinition => new SpriteDefinition {FileName = Resources.Sprites.BloodSplash, Size = Size};
         private IPathfindingService Pathfinding => ServiceLocator.LazyResolver<IPathfindingService>.Resolve();
 
         public BloodSplash()

@@ -18,7 +18,7 @@ namespace Raycast.Win32.Entities
 
         public Door()
         {
-            this.Components.Add(this._sfx = new SfxComponent("DoorOpen.wav"));
+            this.Components.Add(this._sfx = new SfxComponent(Resources.Sfx.DoorOpen));
         }
 
         public void Open()

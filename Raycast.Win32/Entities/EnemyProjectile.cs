@@ -49,7 +49,7 @@ namespace Raycast.Win32.Entities
             {
                 return new SpriteDefinition
                 {
-                    FileName = "EnemyProjectile.png",
+                    FileName = Resources.Sprites.EnemyProjectile,
                     Size = Size
                 };
             }

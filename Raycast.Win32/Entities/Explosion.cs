@@ -24,12 +24,12 @@ namespace Raycast.Win32.Entities
         private float _maxTime;
         private SfxComponent _sfx;
 
-        protected override SpriteDefinition SpriteDefinition => new SpriteDefinition {FileName = "Explosion.png", Size = Size};
+        protected override SpriteDefinition SpriteDefinition => new SpriteDefinition {FileName = Resources.Sprites.Explosion, Size = Size};
 
         public Explosion()
         {
             this.Components.Add(new ActionComponent(this.OnUpdate));
-            this.Components.Add(this._sfx = new SfxComponent("RocketExplode.wav"));
+            this.Components.Add(this._sfx = new SfxComponent(Resources.Sfx.RocketExplode));
             // Total animation time at 128 ms per frame, used to fade the sprite.
             this._maxTime = 128 * this.Sprite.FrameCount.X;
         }

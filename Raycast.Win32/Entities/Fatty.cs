@@ -22,7 +22,7 @@ namespace Raycast.Win32.Entities
         private SfxComponent _sfxAttack;
         private SfxComponent _sfxDie;
 
-        public override string FileName => "Fatty.png";
+        public override string FileName => Resources.Sprites.Fatty;
         public override Point Size => new Point(135);
         public override float Radius => 0.4f;
         public override float Speed => 0.08f;
@@ -38,9 +38,9 @@ namespace Raycast.Win32.Entities
 
         public Fatty()
         {
-            this.Components.Add(this._sfxHurt = new SfxComponent("Fatty1.wav"));
-            this.Components.Add(this._sfxAttack = new SfxComponent("Fatty2.wav"));
-            this.Components.Add(this._sfxDie = new SfxComponent("Fatty3.wav"));
+            this.Components.Add(this._sfxHurt = new SfxComponent(Resources.Sfx.Fatty1));
+            this.Components.Add(this._sfxAttack = new SfxComponent(Resources.Sfx.Fatty2));
+            this.Components.Add(this._sfxDie = new SfxComponent(Resources.Sfx.Fatty3));
             this.Health = 40;
         }
 

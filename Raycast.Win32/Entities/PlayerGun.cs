@@ -48,7 +48,7 @@ namespace Raycast.Win32.Entities
 
 			Components.Add(_gun = new SpriteComponent(new SpriteDefinition
 			{
-				FileName = "Gun.png",
+				FileName = Resources.Sprites.Gun,
 				Size = new Point(456, 260)
 			})
 			{
@@ -58,7 +58,7 @@ namespace Raycast.Win32.Entities
 
 			Components.Add(_fire = new SpriteComponent(new SpriteDefinition
 			{
-				FileName = "GunFire.png",
+				FileName = Resources.Sprites.GunFire,
 				Size = new Point(400, 256)
 			})
 			{
@@ -66,7 +66,7 @@ namespace Raycast.Win32.Entities
 			});
 
 			Components.Add(new ActionComponent(Update));
-			Components.Add(_sfx = new SfxComponent("RocketShoot.wav"));
+			Components.Add(_sfx = new SfxComponent(Resources.Sfx.RocketShoot));
 
 			MessageCenter.PlayerShoot += OnPlayerShoot;
 		}

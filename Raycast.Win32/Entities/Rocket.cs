@@ -36,7 +36,7 @@ namespace Raycast.Win32.Entities
 
 		protected override SpriteDefinition SpriteDefinition => new SpriteDefinition
 		{	
-			FileName = "Rocket.png",
+			FileName = Resources.Sprites.Rocket,
 			Size = Size
 		};
 

@@ -23,7 +23,7 @@ namespace Raycast.Win32.Entities
         private SfxComponent _sfxAttack;
         private SfxComponent _sfxDie;
 
-        public override string FileName => "Skull.png";
+        public override string FileName => Resources.Sprites.Skull;
         public override Point Size => new Point(75);
         public override float Radius => 0.3f;
         public override float Speed => 0.08f;
@@ -45,9 +45,9 @@ namespace Raycast.Win32.Entities
         public Skull()
         {
             this.Components.Add(new ActionComponent(this.OnUpdate));
-            this.Components.Add(this._sfxHurt = new SfxComponent("Skull1.wav"));
-            this.Components.Add(this._sfxAttack = new SfxComponent("Skull1.wav"));
-            this.Components.Add(this._sfxDie = new SfxComponent("Skull1.wav"));
+            this.Components.Add(this._sfxHurt = new SfxComponent(Resources.Sfx.Skull1));
+            this.Components.Add(this._sfxAttack = new SfxComponent(Resources.Sfx.Skull1));
+            this.Components.Add(this._sfxDie = new SfxComponent(Resources.Sfx.Skull1));
             this._sfxAttack.Pitch = 0.5f;
             this._sfxDie.Pitch = -0.5f;
 

@@ -21,7 +21,7 @@ namespace Raycast.Win32.Entities
         private RenderedScene _scene;
         private double _msPassed;
 
-        protected override SpriteDefinition SpriteDefinition => new SpriteDefinition {FileName = "Smoke.png", Size = Size};
+        protected override SpriteDefinition SpriteDefinition => new SpriteDefinition {FileName = Resources.Sprites.Smoke, Size = Size};
 
         public Smoke()
         {

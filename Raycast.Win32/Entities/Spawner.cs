@@ -22,7 +22,7 @@ namespace Raycast.Win32.Entities
         private RenderedScene _scene;
         private double _msPassed;
 
-        protected override SpriteDefinition SpriteDefinition => new SpriteDefinition {FileName = "Teleport.png", Size = Size};
+        protected override SpriteDefinition SpriteDefinition => new SpriteDefinition {FileName = Resources.Sprites.Teleport, Size = Size};
 
         public Spawner()
         {

@@ -49,15 +49,15 @@ namespace Raycast.Win32.Scenes
 
             _redOverlay = new ColoredRectangle(Color.Red);
 
-            View = new ShooterViewEntity(Map = new RaycastTiledMap(this, "Demo.tmx"), Map.Camera, Size);
+            View = new ShooterViewEntity(Map = new RaycastTiledMap(this, Resources.Maps.Demo), Map.Camera, Size);
             AddEntity(View);
 
             // Add player gun
             AddEntity(new PlayerGun(Player));
 
-            var player = new MusicEntity();
-            player.Play("Game.wav");
-            AddEntity(player);
+            var music = new MusicEntity();
+            music.Play(Resources.Music.Game);
+            AddEntity(music);
 
             // Subscribe to broadcast messages
             MessageCenter.PlayerHurt += OnPlayerHurt;

@@ -61,7 +61,7 @@ namespace Raycast.Win32.Scenes
             _scene = GameSurface.NavigateTo<RenderedScene>();
 
             // The sky box is added before the game surface, so it is drawn underneath it.
-            AddEntity(SkyBox = new SegmentedSkyBox2D(Player, "Sky.png", new Point(2048, 512)));
+            AddEntity(SkyBox = new SegmentedSkyBox2D(Player, Resources.Textures.Sky, new Point(2048, 512)));
 
             // The game configurable window
             AddEntity(GameSurface);
