@@ -20,7 +20,7 @@ namespace MonoGame.FourEngine.Raycast
 
         private Dictionary<int, Rectangle> _objectOnScreen = new Dictionary<int, Rectangle>();
         private Dictionary<int, Color> _objectColor = new Dictionary<int, Color>();
-        private Queue<int> _objectStack = new Queue<int>();
+        private Queue<int> _objectQueue = new Queue<int>();
 
         /// <summary>
         /// One floor canvas pixel covers 4 screen columns and 2 screen rows.
@@ -162,7 +162,7 @@ namespace MonoGame.FourEngine.Raycast
                 {
                     // Distance to the floor at row i below the horizon: Height/(2i). With Height
                     // 480, row 120 gives 2. Row 0 divides by zero, which for float gives infinity.
-                    _floorDistance[i] = Height / (2.0f * i + Height - Height);
+                    _floorDistance[i] = Height / (2.0f * i);
                 }
 
                 _floorProjection = new Color[(Width / FloorPixelization.X) * _floorHeight / FloorPixelization.Y];
@@ -254,15 +254,15 @@ namespace MonoGame.FourEngine.Raycast
         /// <summary>Raycast all map</summary>
         public void Raycast()
         {
-            // r is true only when direction, plane or position changed since the last update. When
+            // recast is true only when direction, plane or position changed since the last update. When
             // it is false, the wall and floor arrays keep their previous contents.
-            bool r = !OptimizeIdle || (Camera.Direction != _prevCameraDirection || Camera.Plane != _prevCameraPlane || Camera.Position != _prevCameraPosition);
+            bool recast = !OptimizeIdle || (Camera.Direction != _prevCameraDirection || Camera.Plane != _prevCameraPlane || Camera.Position != _prevCameraPosition);
 
             // Two tasks per layer, one for each half of the screen columns, so each column is
             // written by exactly one task.
             Task[] tasks = new Task[WallLayers.Length * 2];
 
-            if (r)
+            if (recast)
             {
                 for (int l = WallLayers.Length - 1; l >= 0; l--)
                 {
@@ -288,9 +288,9 @@ namespace MonoGame.FourEngine.Raycast
                 }
             }
 
-            // Task slots are filled only when r is true. Waiting on the unfilled array would meet
+            // Task slots are filled only when recast is true. Waiting on the unfilled array would meet
             // null entries.
-            if (r)
+            if (recast)
                 Task.WaitAll(tasks);
 
             Objects = _scene.Entities
@@ -305,17 +305,17 @@ namespace MonoGame.FourEngine.Raycast
             // Sprites with zero on-screen height are dropped. The rest are queued by ascending
             // height, which means farthest first. The Where index matches i in Objects, because
             // Select keeps the element count.
-            _objectStack = new Queue<int>(
-                    Objects.Select((o, i) => new { o = i, dist = _objectOnScreen[i].Height })
+            _objectQueue = new Queue<int>(
+                    Objects.Select((o, i) => new { index = i, dist = _objectOnScreen[i].Height })
                         .Where((o, i) => _objectOnScreen[i].Height > 0)
-                        .OrderBy(x => x.dist).Select(x => x.o)
+                        .OrderBy(x => x.dist).Select(x => x.index)
                 );
         }
 
         /// <summary>Forces the raycast algorithm to be run in the next frame</summary>
         protected void ForceRedraw()
         {
-            // Zeroed vectors differ from any normal camera state, so r becomes true on the next
+            // Zeroed vectors differ from any normal camera state, so recast becomes true on the next
             // cast.
             _prevCameraDirection = default(Vector2);
             _prevCameraPlane = default(Vector2);
@@ -343,7 +343,7 @@ namespace MonoGame.FourEngine.Raycast
                 // is used to move the sprite offset into camera space.
                 float multiplier = 1.0f / (Camera.Plane.X * Camera.Direction.Y - Camera.Direction.X * Camera.Plane.Y);
 
-                float trnasX = multiplier * (Camera.Direction.Y * dir.X - Camera.Direction.X * dir.Y);
+                float transX = multiplier * (Camera.Direction.Y * dir.X - Camera.Direction.X * dir.Y);
                 // transY is depth along the view direction. Sprites at depth zero or behind the
                 // camera get an empty rectangle.
                 float transY = multiplier * (-Camera.Plane.Y * dir.X + Camera.Plane.X * dir.Y);
@@ -356,7 +356,7 @@ namespace MonoGame.FourEngine.Raycast
 
                 // Maps transX/transY from the range -1..1 to a screen column. With Width 320, a
                 // ratio of 0.5 gives column 240.
-                int xScreen = (int) ((Width / 2) * (1 + trnasX / transY));
+                int xScreen = (int) ((Width / 2) * (1 + transX / transY));
 
                 int size = (int) (Height / transY);
 
@@ -727,15 +727,15 @@ namespace MonoGame.FourEngine.Raycast
                     }
                 }
 
-                while (_objectStack.Any())
+                while (_objectQueue.Any())
                 {
-                    int indexSorted = _objectStack.Peek();
-                    var prevrect = _objectOnScreen[indexSorted];
+                    int indexSorted = _objectQueue.Peek();
+                    var objectRect = _objectOnScreen[indexSorted];
 
                     // A queued sprite is drawn before the next column only if it is shorter than
                     // the wall just drawn and not shorter than the previous column's wall.
                     // Otherwise it waits for a nearer column.
-                    if (biggest.Height > prevrect.Height || prevTopRect.Height <= prevrect.Height)
+                    if (biggest.Height > objectRect.Height || prevTopRect.Height <= objectRect.Height)
                         break;
 
                     DrawObject();
@@ -745,10 +745,8 @@ namespace MonoGame.FourEngine.Raycast
             }
 
             // Sprites nearer than every wall column are drawn last, on top of everything.
-            while (_objectStack.Any())
+            while (_objectQueue.Any())
             {
-                _objectStack.Peek();
-
                 DrawObject();
             }
 
@@ -761,7 +759,7 @@ namespace MonoGame.FourEngine.Raycast
 
         private void DrawObject()
         {
-            int indexSorted = _objectStack.Dequeue();
+            int indexSorted = _objectQueue.Dequeue();
             var o = Objects[indexSorted];
 
             Rectangle rect = _objectOnScreen[indexSorted];
