@@ -19,10 +19,10 @@ namespace MonoGame.FourEngine.Raycast.Tiled
         public RaycastTiledMap(Scene scene, string fileName)
         {
             LoadMap(fileName);
-            Entity camera;
-            if ((camera = Camera as Entity) != null) scene.AddEntity(camera);
+            Entity entity;
+            if ((entity = Camera as Entity) != null) scene.AddEntity(entity);
             // Only objects that are also entities are added to the scene.
-            foreach (var item in Objects)if ((camera = item as Entity) != null) scene.AddEntity(camera);
+            foreach (var item in Objects)if ((entity = item as Entity) != null) scene.AddEntity(entity);
             foreach (var item in OtherEntites) scene.AddEntity(item);
         }
 
@@ -59,20 +59,20 @@ namespace MonoGame.FourEngine.Raycast.Tiled
             }
             Layers = new List<RaycastLayer>(tileLayers.Count);
 
-            var tmp = tileLayers.OrderBy(x => x.Key).Select(x => x.Value).ToArray();
-            var allEntites = tileLayers.SelectMany(x => x.Value).ToList();
+            var orderedLayers = tileLayers.OrderBy(x => x.Key).Select(x => x.Value).ToArray();
+            var allEntities = tileLayers.SelectMany(x => x.Value).ToList();
             // Grid size is the largest tile index plus one on each axis, e.g. a tile at (64,32)
             // with 32x32 tiles gives a 3x2 grid. Max throws if the map has no tiled entities.
-            var mapSize = new Point(allEntites.Max(x => x.Position.X / x.Width) + 1,
-                    allEntites.Max(x => x.Position.Y / x.Height) + 1);
+            var mapSize = new Point(allEntities.Max(x => x.Position.X / x.Width) + 1,
+                    allEntities.Max(x => x.Position.Y / x.Height) + 1);
 
-            for (int i = 0; i < tmp.Length; i++)
+            for (int i = 0; i < orderedLayers.Length; i++)
             {
                 // With hasFloor, the lowest layer number becomes the floor and every later one a
                 // wall layer; without it all layers are walls and the floor check below throws.
                 if (i == 0 & hasFloor)
-                    Floor = CreateLayer(tmp[i], mapSize);
-                else Layers.Add(CreateLayer(tmp[i], mapSize));
+                    Floor = CreateLayer(orderedLayers[i], mapSize);
+                else Layers.Add(CreateLayer(orderedLayers[i], mapSize));
             }
             if (Floor == null) throw new ArgumentException("Map has no floor! Consider setting hasFloor to false.");
             if (!Layers.Any()) throw new ArgumentException("Map has no layers! Please add a layer to the map.");
@@ -92,13 +92,13 @@ namespace MonoGame.FourEngine.Raycast.Tiled
 
         private RaycastLayer CreateLayer(List<TiledEntity> entities, Point mapSize)
         {
-            Sprite s = null;
+            Sprite tileSet = null;
             if (entities.Any())
             {
-                s = entities.First().SpriteComponent.Sprite;
+                tileSet = entities.First().SpriteComponent.Sprite;
                 // The first sprite of each non-empty layer sets the tile size, so all layers are
                 // expected to share one size.
-                _tileSize = s.Size;
+                _tileSize = tileSet.Size;
             }
             var entityDetails = entities.Select(x => new { Position = x.Position / x.SpriteComponent.Sprite.Size, x.Frame }).ToList();
             int[,] entIds = new int[mapSize.X, mapSize.Y];//Default value is 0 (no wall)
@@ -109,7 +109,7 @@ namespace MonoGame.FourEngine.Raycast.Tiled
                 // Cells hold frame index plus one so that 0 stays free for an empty cell.
                 entIds[ent.Position.X, ent.Position.Y] = ent.Frame.X + 1;
             }
-            return new RaycastLayer(entIds, s);
+            return new RaycastLayer(entIds, tileSet);
         }
         /// <summary>
         /// Hands this map to entities that implement INeedMap; others are ignored.
