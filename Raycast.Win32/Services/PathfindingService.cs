@@ -67,20 +67,19 @@ namespace Raycast.Win32.Services
 
             Grid grid = new Grid(width, height, 1f);
 
-            // The names are swapped: y runs over the first dimension (width) and x over the
-            // second, so data[column, row] becomes Position(column, row).
-            for (int y = 0; y < width; y++)
+            // data[column, row] becomes Position(column, row).
+            for (int x = 0; x < width; x++)
             {
-                for (int x = 0; x < height; x++)
+                for (int y = 0; y < height; y++)
                 {
                     // Any tile id above zero is a wall, and zero is walkable.
-                    if (data[y, x] > 0)
+                    if (data[x, y] > 0)
                     {
-                        grid.BlockCell(new Position(y, x));
+                        grid.BlockCell(new Position(x, y));
                     }
                     else
                     {
-                        grid.UnblockCell(new Position(y, x));
+                        grid.UnblockCell(new Position(x, y));
                     }
                 }
             }
