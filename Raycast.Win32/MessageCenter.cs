@@ -53,17 +53,17 @@ namespace Raycast.Win32
         {
             Type type = typeof(MessageCenter);
 
-            foreach (var i in type.GetEvents())
+            foreach (var eventInfo in type.GetEvents())
             {
-                var f = (MulticastDelegate)type.GetField(i.Name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                var handlers = (MulticastDelegate)type.GetField(eventInfo.Name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
-                if (f != null)
+                if (handlers != null)
                 {
-                    foreach (var j in f.GetInvocationList())
+                    foreach (var handler in handlers.GetInvocationList())
                     {
                         // Handlers are removed one at a time from the snapshot taken by
                         // GetInvocationList, so changing the event inside the loop is allowed.
-                        i.RemoveEventHandler(null, j);
+                        eventInfo.RemoveEventHandler(null, handler);
                     }
                 }
             }
