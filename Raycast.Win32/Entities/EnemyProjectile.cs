@@ -79,13 +79,13 @@ namespace Raycast.Win32.Entities
                     return true;
                 }
 
-                Point p = from.ToPoint();
-                Point p2 = to.ToPoint();
+                Point fromP = from.ToPoint();
+                Point toP = to.ToPoint();
 
-                Point point = p2 - p;
+                Point delta = toP - fromP;
                 // If the step crosses into another cell, the first half is checked recursively so
                 // a thin wall between start and end is not skipped.
-                if (Math.Abs(point.X) + Math.Abs(point.Y) >= 1)
+                if (Math.Abs(delta.X) + Math.Abs(delta.Y) >= 1)
                 {
                     Vector2 halfway = (from + to) / 2;
                     if (!CheckWalls(from, halfway, depthLeft - 1))
@@ -94,7 +94,7 @@ namespace Raycast.Win32.Entities
                     }
                 }
 
-                return Pathfinding.CanPassThrough(p2);
+                return Pathfinding.CanPassThrough(toP);
             }
 
             if (_scene == null)
@@ -129,9 +129,9 @@ namespace Raycast.Win32.Entities
                 // About 30% of successful moves leave a smoke puff.
                 if (Random.NextDouble() > 0.7)
                 {
-                    var flare = RecyclePool<Smoke>.Get();
-                    flare.Position = Position;
-                    _scene.AddEntity(flare);
+                    var smoke = RecyclePool<Smoke>.Get();
+                    smoke.Position = Position;
+                    _scene.AddEntity(smoke);
                 }
             }
             else
@@ -155,9 +155,9 @@ namespace Raycast.Win32.Entities
                 Hurt(_scene.Player);
             }
 
-            var flare = RecyclePool<Explosion>.Get();
-            flare.Position = Position;
-            _scene.AddEntity(flare);
+            var explosion = RecyclePool<Explosion>.Get();
+            explosion.Position = Position;
+            _scene.AddEntity(explosion);
 
             // Removing itself detaches the projectile, which clears _scene through OnDetach.
             _scene.RemoveEntity(this);
