@@ -37,15 +37,15 @@ namespace Raycast.Win32.Entities
 				var segmentWidth = args.Scene.DrawingSurface.Width/SegmentQuantity;
 				for (var i = 0; i < SegmentQuantity; i++)
 				{
-					var rh = (int)(_sprite.Size.X * _percent);
+					var shift = (int)(_sprite.Size.X * _percent);
 					// Shifting the source by the heading scrolls the sky; a negative start wraps
 					// round to the sprite's right side.
-					var rx = segmentWidth * i - rh;
-					if (rx < 0)
+					var sourceX = segmentWidth * i - shift;
+					if (sourceX < 0)
 					{
-						rx += _sprite.Size.X;
+						sourceX += _sprite.Size.X;
 					}
-					var rw = rx + segmentWidth;
+					var sourceRight = sourceX + segmentWidth;
 
 					// Segments farther from the middle are stretched taller by 2 px per step to
 					// fake curvature, e.g. i = 0 gives |0 - 12 + 1| * 2 = 22.
@@ -53,28 +53,28 @@ namespace Raycast.Win32.Entities
 
 					// A segment whose source runs past the sprite's right edge is split into two
 					// draws that join the end and start of the image.
-					if (rw <= _sprite.Size.X)
+					if (sourceRight <= _sprite.Size.X)
 					{
 						args.Batch.Draw(
 							_sprite.Texture,
 							new Rectangle(segmentWidth * i, -correction, segmentWidth, _sprite.Size.Y + correction * 2),
-							new Rectangle(rx, 0, segmentWidth, _sprite.Size.Y),
+							new Rectangle(sourceX, 0, segmentWidth, _sprite.Size.Y),
 							Color.White);
 					}
 					else
 					{
-						var rW1 = _sprite.Size.X - rx;
-						var rW2 = segmentWidth - rW1;
+						var firstWidth = _sprite.Size.X - sourceX;
+						var secondWidth = segmentWidth - firstWidth;
 
 						args.Batch.Draw(
 							_sprite.Texture,
-							new Rectangle(segmentWidth * i, -correction, rW1, _sprite.Size.Y + correction * 2),
-							new Rectangle(rx, 0, rW1, _sprite.Size.Y),
+							new Rectangle(segmentWidth * i, -correction, firstWidth, _sprite.Size.Y + correction * 2),
+							new Rectangle(sourceX, 0, firstWidth, _sprite.Size.Y),
 							Color.White);
 						args.Batch.Draw(
 							_sprite.Texture,
-							new Rectangle(segmentWidth * i + rW1, -correction, rW2, _sprite.Size.Y + correction * 2),
-							new Rectangle(0, 0, rW2, _sprite.Size.Y),
+							new Rectangle(segmentWidth * i + firstWidth, -correction, secondWidth, _sprite.Size.Y + correction * 2),
+							new Rectangle(0, 0, secondWidth, _sprite.Size.Y),
 							Color.White);
 					}
 				}
