@@ -99,11 +99,9 @@ namespace Raycast.Win32.Entities
 				return;
 			}
 
-			var pretendents = _autoAimPretendents;
-
 			// Null when no candidate exists; AutoAimDirection must only be read when AimedAt is
 			// set.
-			AimedAt = pretendents.OrderBy((x) => System.Math.Abs((this.Position - x.Position).LengthSquared())).FirstOrDefault();
+			AimedAt = _autoAimPretendents.OrderBy((x) => System.Math.Abs((this.Position - x.Position).LengthSquared())).FirstOrDefault();
 		}
 		public Vector2 CurrentSpeed
 		{
@@ -554,7 +552,7 @@ namespace Raycast.Win32.Entities
 
 			if (position.Y < 0)
 			{
-				volume *= (float)StrafeCompensation;
+				volume *= StrafeCompensation;
 			}
 
 			sfx.Volume = volume;

@@ -62,7 +62,7 @@ namespace Raycast.Win32.Entities
             // About one spawn in four is a Fatty, the rest are Skulls.
             var enemy = Random.NextDouble() > 0.75
                 ? (Enemy) new Fatty()
-                : (Enemy) new Skull();
+                : new Skull();
 
             enemy.Position = this.Position;
             this._scene.AddEntity(enemy);
