@@ -684,19 +684,19 @@ namespace Raycast.Win32.Entities
                 return;
             }
 
-            Vector2 v2 = Position - camera.Position;
-            Point point = new Point();
+            Vector2 offset = Position - camera.Position;
+            Point point;
 
             // Chooses a sprite column from which axis dominates the camera-to-enemy offset, then
             // shifts it by the facing; columns 0 to 3 are assumed to be facing views.
-            if (Math.Abs(v2.X) > Math.Abs(v2.Y))
+            if (Math.Abs(offset.X) > Math.Abs(offset.Y))
             {
                 if (Orientation == Orientation.West)
                 {
-                    v2.X *= -1;
+                    offset.X *= -1;
                 }
 
-                point = new Point(v2.X > 0 ? 3 : 1, Frame.Y);
+                point = new Point(offset.X > 0 ? 3 : 1, Frame.Y);
 
                 if (Orientation == Orientation.South)
                 {
@@ -712,10 +712,10 @@ namespace Raycast.Win32.Entities
             {
                 if (Orientation == Orientation.West)
                 {
-                    v2.Y *= -1;
+                    offset.Y *= -1;
                 }
 
-                point = new Point(v2.Y > 0 ? 0 : 2, Frame.Y);
+                point = new Point(offset.Y > 0 ? 0 : 2, Frame.Y);
 
                 if (Orientation == Orientation.South)
                 {
