@@ -193,9 +193,9 @@ namespace MonoGame.FourEngine.Raycast
 
                 for (int x = 0; x < texture.Width; x++)
                 {
-                    int xx = x + y * texture.Width;
+                    int index = x + y * texture.Width;
 
-                    colors[xx] = color;
+                    colors[index] = color;
                 }
             }
 
@@ -535,12 +535,12 @@ namespace MonoGame.FourEngine.Raycast
             // recast, ignoring this cell, at most 4 levels deep.
             if (TextureOffsets[pos.X, pos.Y] > 0)
             {
-                int sec = (int) (TextureOffsets[pos.X, pos.Y] * WallTextureSize);
-                int left = WallTextureSize - sec;
+                int shift = (int) (TextureOffsets[pos.X, pos.Y] * WallTextureSize);
+                int left = WallTextureSize - shift;
 
                 if (sourceRect[x].X % WallTextureSize < left)
                 {
-                    sourceRect[x].X += sec;
+                    sourceRect[x].X += shift;
                 }
                 else if (pos != ignore && depth < 4)
                 {
@@ -654,19 +654,19 @@ namespace MonoGame.FourEngine.Raycast
                 double currentFloorX = currentDist * floorWallX + (1.0 - currentDist) * Camera.Position.X;
                 double currentFloorY = currentDist * floorWallY + (1.0 - currentDist) * Camera.Position.Y;
 
-                int p = Map.Floor.Data[(int) currentFloorX, (int) currentFloorY] - 1;
+                int tile = Map.Floor.Data[(int) currentFloorX, (int) currentFloorY] - 1;
 
                 // Canvas index: with Width 320 and pixelization (4,2), column 8 and row 244 with
                 // _floorHeight 240 give 2 + 2*80 = 162.
                 int screenXY = (x / FloorPixelization.X) +  (((i - _floorHeight)/ FloorPixelization.Y) * (Width / FloorPixelization.X));
 
-                if (p >= 0) // The same as skipping void floors (value of <= 0)
+                if (tile >= 0) // The same as skipping void floors (value of <= 0)
                 {
                     // Rows just below the horizon take the tile's centre pixel instead of sampling
                     // the texture, where tiles shrink to a few pixels.
                     Point texPoint = i < floorLimitHeight ?
-                        new Point(FloorTextureSize / 2 + p * FloorTextureSize, FloorTextureSize / 2) :
-                        new Point(((int) (currentFloorX * FloorTextureSize) % FloorTextureSize) + p * FloorTextureSize, ((int) (currentFloorY * FloorTextureSize) % FloorTextureSize));
+                        new Point(FloorTextureSize / 2 + tile * FloorTextureSize, FloorTextureSize / 2) :
+                        new Point(((int) (currentFloorX * FloorTextureSize) % FloorTextureSize) + tile * FloorTextureSize, ((int) (currentFloorY * FloorTextureSize) % FloorTextureSize));
 
                     int indexPixel = texPoint.X + texPoint.Y * Map.Floor.TileSet.Texture.Width;
 
