@@ -335,9 +335,9 @@ namespace Raycast.Win32.Entities
             {
                 bool CheckMove(float moveX, float moveY)
                 {
-                    Vector2 r2 = new Vector2(moveX, moveY);
-                    Point p2 = r2.ToPoint();
-                    return Pathfinding.CanPassThrough(p2);
+                    Vector2 probe = new Vector2(moveX, moveY);
+                    Point cell = probe.ToPoint();
+                    return Pathfinding.CanPassThrough(cell);
                 }
 
                 if (Enemy.Scene == null)
@@ -425,9 +425,9 @@ namespace Raycast.Win32.Entities
             {
                 bool CheckMove(float moveX, float moveY)
                 {
-                    Vector2 r2 = new Vector2(moveX, moveY);
-                    Point p2 = r2.ToPoint();
-                    return Pathfinding.CanPassThrough(p2);
+                    Vector2 probe = new Vector2(moveX, moveY);
+                    Point cell = probe.ToPoint();
+                    return Pathfinding.CanPassThrough(cell);
                 }
 
                 if (Enemy.Scene == null)
@@ -513,9 +513,9 @@ namespace Raycast.Win32.Entities
             {
                 bool CheckMove(float moveX, float moveY)
                 {
-                    Vector2 r2 = new Vector2(moveX, moveY);
-                    Point p2 = r2.ToPoint();
-                    return Pathfinding.CanPassThrough(p2);
+                    Vector2 probe = new Vector2(moveX, moveY);
+                    Point cell = probe.ToPoint();
+                    return Pathfinding.CanPassThrough(cell);
                 }
                 if (Enemy.Scene == null)
                 {

@@ -412,9 +412,9 @@ namespace Raycast.Win32.Entities
 
 			bool CheckMove(float moveX, float moveY)
 			{
-				Vector2 from = new Vector2(moveX, moveY);
+				Vector2 probe = new Vector2(moveX, moveY);
 
-				return Pathfinding.CanPassThrough(from.ToPoint());
+				return Pathfinding.CanPassThrough(probe.ToPoint());
 			}
 		}
 
